@@ -52,6 +52,7 @@ namespace Lornelio.Launcher
                 // terminating.
                 a.Handled = true;
             };
+            BrandMigration.Run("Domínios de Velravia");
             base.OnStartup(e);
         }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Lornelio.Launcher;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Lornelio.Launcher.Tests
@@ -32,6 +33,33 @@ namespace Lornelio.Launcher.Tests
                 Assert.Equal("new", File.ReadAllText(newLnk));
             }
             finally { Directory.Delete(dir, true); }
+        }
+
+        [Fact]
+        public void Run_RenamesUninstallEntryOnce()
+        {
+            const string key = @"Software\Microsoft\Windows\CurrentVersion\Uninstall\Lornelio";
+            try
+            {
+                using (var k = Registry.CurrentUser.CreateSubKey(key))
+                    k.SetValue("DisplayName", "Lornelio");
+
+                BrandMigration.Run(GameName);
+
+                using (var k = Registry.CurrentUser.OpenSubKey(key, true))
+                {
+                    Assert.Equal(GameName, k.GetValue("DisplayName"));
+                    Assert.Equal("Velravia", k.GetValue("Publisher"));
+                    k.SetValue("Publisher", "Lornelio");
+                }
+
+                // Já aplicada: nada é reescrito.
+                BrandMigration.Run(GameName);
+
+                using (var k = Registry.CurrentUser.OpenSubKey(key))
+                    Assert.Equal("Lornelio", k.GetValue("Publisher"));
+            }
+            finally { Registry.CurrentUser.DeleteSubKeyTree(key, false); }
         }
     }
 }
