@@ -100,7 +100,7 @@ namespace Lornelio.Launcher
             {
                 // Twice Max so the refill below can top up to at least Max while a full piece is
                 // still pending.
-                byte[] buf = new byte[2 * 1024 * 1024];   // > Max (1 MB)
+                byte[] buf = new byte[2 * Max];           // > Max (1 MB)
                 int have = 0;                              // bytes validos em buf
                 long offset = 0;
                 bool eof = false;
